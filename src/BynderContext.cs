@@ -22,8 +22,8 @@ namespace BynderProvider
         private const String ALL_ASSETS_LABEL = "All assets";
         private const char URL_SEPARATOR = '|';
 
-        private const string DEFAULT_THUMBNAIL_FILENAME = @"Placeholders\no-image.png";
-        private const string ZIP_THUMBNAIL_FILENAME = @"Placeholders\zip.jpg";
+        private const string DEFAULT_THUMBNAIL_FILENAME = @"Placeholders/no-image.png";
+        private const string ZIP_THUMBNAIL_FILENAME = @"Placeholders/zip.jpg";
 
         private byte[] defaultThumbnailImage;
         private byte[] zipThumbnailImage;
