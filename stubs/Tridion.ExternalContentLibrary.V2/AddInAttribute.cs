@@ -8,10 +8,8 @@ namespace System.AddIn
     {
         public AddInAttribute(string name)
         {
-            Name = name;
         }
 
-        public string Name { get; }
         public string Version { get; set; }
     }
 }

@@ -31,7 +31,6 @@ namespace Tridion.ExternalContentLibrary.V2
     {
         string Id { get; }
         string Text { get; }
-        EclItemTypes ItemType { get; }
     }
 
     public interface IContentLibraryListItem

@@ -8,14 +8,14 @@ namespace Tridion.ExternalContentLibrary.V2
 {
     public class HostServices : IHostServices
     {
-        private sealed record DisplayType(string Id, string Text, EclItemTypes ItemType) : IDisplayType;
+        private sealed record DisplayType(string Id, string Text) : IDisplayType;
 
         private sealed record FolderContent(IList<IContentLibraryListItem> ChildItems, int? PageIndex, bool IsLastPage)
             : IFolderContent;
 
         public IDisplayType CreateDisplayType(string id, string text, EclItemTypes itemType)
         {
-            return new DisplayType(id, text, itemType);
+            return new DisplayType(id, text);
         }
 
         public byte[] GetIcon(string basePath, string theme, string iconIdentifier, int iconSize)
