@@ -117,6 +117,7 @@ namespace BynderProvider
             }
             catch (Exception ex)
             {
+                _bynderClient?.Dispose();
                 LogAndThrowIfWAFException(ex);
                 _logger.Error(ex, ex.Message + " - " + ex.InnerException?.Message);
                 throw ex;
@@ -305,9 +306,10 @@ namespace BynderProvider
                 .SelectMany(t => t.Value.Options)
                 .Where(t => t.Id == parentOption).FirstOrDefault();
 
-            // A last segment of "all" marks the "All assets" entry. Subcategories are skipped, so
-            // the list stays empty and the branch below lists assets.
-            if (parentOption != ALL_ASSETS_ID)
+            // A last segment of "all" marks the "All assets" entry, and an option that no longer
+            // exists has none. Subcategories are skipped, so the list stays empty and the branch
+            // below lists assets.
+            if (parentOption != ALL_ASSETS_ID && parentTag != null)
             {
                 var allAssets = GetBynderAssets(parentFolderUri.PublicationId, pageIndex);
 
@@ -387,6 +389,7 @@ namespace BynderProvider
                     {
                         _logger.Warn("NotFound: {eclUri}", eclUri.ToString());
                         bynderAsset = GetNotFoundPlaceholder();
+                        if (bynderAsset == null) return null;
                     }
 
                     return new Asset(eclUri.PublicationId, bynderAsset, _bynderClient);
@@ -479,6 +482,8 @@ namespace BynderProvider
                     {
                         _logger.Warn("NotFound: {eclUri}", id);
                         bynderAsset = GetNotFoundPlaceholder();
+                        // Without a placeholder the id is left out of the answer.
+                        if (bynderAsset == null) continue;
                         // The placeholder takes the requested id, so the returned item answers to
                         // the URI that was asked for.
                         bynderAsset.Id = id;

@@ -35,11 +35,11 @@ public class BynderTests : IDisposable
     }
 
     private IContentLibraryContext Connect(int pageSize = 10, bool folders = true, bool hideEmpty = false,
-        string secret = "sample-secret")
+        string secret = "sample-secret", string placeholder = "not-found")
     {
         _bynder.Initialize("bynder", $@"<Configuration xmlns=""urn:test"">
               <BaseUrl>{_prefix}</BaseUrl><ClientId>sample-client</ClientId><ClientSecret>{secret}</ClientSecret>
-              <PageSize>{pageSize}</PageSize><AssetNotFoundPlaceholderId>not-found</AssetNotFoundPlaceholderId>
+              <PageSize>{pageSize}</PageSize><AssetNotFoundPlaceholderId>{placeholder}</AssetNotFoundPlaceholderId>
               <DisplayMetaPropertyFolders>{(folders ? "true" : "false")}</DisplayMetaPropertyFolders>
               <HideEmptyMetaPropertyFolders>{(hideEmpty ? "true" : "false")}</HideEmptyMetaPropertyFolders>
             </Configuration>", new HostServices());
@@ -128,6 +128,9 @@ public class BynderTests : IDisposable
         });
         Assert.Equal(new[] { "img-1", "img-1", "nope" }, items.Select(item => item.Id.ItemId));
         Assert.Equal("Asset not found", items[2].Title);
+        var withoutPlaceholder = Connect(placeholder: "gone");
+        var found = withoutPlaceholder.GetItems(new[] { Ecl("img-1", "Bynder_image-file"), Ecl("nope", "Bynder_image-file") });
+        Assert.Equal(new[] { "img-1" }, found.Select(item => item.Id.ItemId));
     }
 
     [Fact]
