@@ -399,11 +399,11 @@ namespace BynderProvider
                 {
                     //If no property is published, send back all_assets
                     var metaProperties = AssetService.GetMetapropertiesAsync().Result;
-                    var splitered = eclUri.ItemId.Split(URL_SEPARATOR);
-                    var property = splitered[0];
+                    var splitItemId = eclUri.ItemId.Split(URL_SEPARATOR);
+                    var property = splitItemId[0];
                     // The option is the second segment, or the whole id when there is no
                     // separator.
-                    var option = splitered.Length > 1 ? splitered[1] : splitered.Last();
+                    var option = splitItemId.Length > 1 ? splitItemId[1] : splitItemId.Last();
 
                     if (property == ALL_ASSETS_ID)
                     {
@@ -435,7 +435,7 @@ namespace BynderProvider
                                     // A third segment "all" marks the "All assets" entry under an
                                     // option folder. It is returned with that option folder as its
                                     // parent.
-                                    if (splitered.Length > 2 && splitered[2] == ALL_ASSETS_ID)
+                                    if (splitItemId.Length > 2 && splitItemId[2] == ALL_ASSETS_ID)
                                     {
                                         return new MetaProperty(
                                             folder.Id, eclUri.ItemId, ALL_ASSETS_LABEL, "Bynder_filter");
