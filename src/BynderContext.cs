@@ -250,9 +250,8 @@ namespace BynderProvider
                 {
                     if (!String.IsNullOrEmpty(metaProperty.Value.Label))
                     {
-                        var pfi = new MetaProperty(parentFolderUri, metaProperty.Value.Name,
-                            metaProperty.Value.Label, "Bynder_filter");
-                        items.Add(pfi);
+                        items.Add(new MetaProperty(parentFolderUri, metaProperty.Value.Name,
+                            metaProperty.Value.Label, "Bynder_filter"));
                     }
                 }
             }
@@ -278,10 +277,9 @@ namespace BynderProvider
                     // The child id joins the parent's last segment and the option id. When the
                     // parent is a bare metaproperty such as "color", that segment is the whole id,
                     // so option "o1" becomes "color|o1".
-                    var pfi = new MetaProperty(
+                    items.Add(new MetaProperty(
                         MetaProperty.CreateTagFolderUri(parentFolderUri.PublicationId, parentTagFolder.Name),
-                        parentOption + URL_SEPARATOR + option.Id, option.Label, "Bynder_filter");
-                    items.Add(pfi);
+                        parentOption + URL_SEPARATOR + option.Id, option.Label, "Bynder_filter"));
                 }
             }
         }
@@ -347,11 +345,10 @@ namespace BynderProvider
 
                 foreach (var subcategory in validSubcategories)
                 {
-                    var currentItem = new MetaProperty(
+                    items.Add(new MetaProperty(
                         MetaProperty.CreateTagFolderUri(parentFolderUri.PublicationId, parentTag.Name),
                         subcategory.Item1 + URL_SEPARATOR + subcategory.Item2.Id, subcategory.Item2.Label,
-                        "Bynder_filter");
-                    items.Add(currentItem);
+                        "Bynder_filter"));
                 }
             }
             else if (itemTypes.HasFlag(EclItemTypes.Folder))
@@ -360,7 +357,7 @@ namespace BynderProvider
                 {
                     // For "color|o1|all" (length 3), index 1 gives "o1". Assets are then filtered
                     // by the option this "All assets" entry belongs to.
-                    parentOption = parentFolderUri.ItemId.Split(URL_SEPARATOR)[splitParentUri.Length - 2];
+                    parentOption = splitParentUri[splitParentUri.Length - 2];
                 }
 
                 // This replaces the caller's list rather than adding to it, which is why the list
@@ -545,7 +542,6 @@ namespace BynderProvider
                         else return GetNoImagePlaceholder(maxWidth, maxHeight);
                     }
 
-                    var asset = new Asset(eclUri.PublicationId, bynderAsset, _bynderClient);
                     using (var httpClient = new HttpClient())
                     {
                         _logger.Debug("bynderAsset.Thumbnails.Thul {thul}", bynderAsset.Thumbnails.Thul);
@@ -675,9 +671,8 @@ namespace BynderProvider
                 return Bynder.HostServices.CreateFolderContent(eclUri, items, CanUploadAssets, CanSearchOnAsset);
             }
 
-            var retVal = Bynder.HostServices.CreateFolderContent(eclUri, pageIndex, IsLastPage(items), items,
+            return Bynder.HostServices.CreateFolderContent(eclUri, pageIndex, IsLastPage(items), items,
                 CanUploadAssets, CanSearchOnAsset);
-            return retVal;
         }
 
         private Media GetBynderAsset(MediaInformationQuery query)
